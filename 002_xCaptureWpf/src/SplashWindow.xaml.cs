@@ -1,0 +1,34 @@
+namespace xCapture.Wpf
+{
+    using System;
+    using System.Windows;
+    using System.Windows.Threading;
+
+    /// <summary>
+    /// Interaction logic for SplashWindow.xaml
+    /// </summary>
+    public partial class SplashWindow : Window
+    {
+        public SplashWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            IAsyncResult result = null;
+            // This callback runs on a pool thread, so closing is sent back to the UI thread.
+            // EndInvoke rethrows any exception from AppInitialize.
+            AsyncCallback initCompleted = ar =>
+            {
+                App.Current.ApplicationInitialize.EndInvoke(result);
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Invoker(Close));
+            };
+            result = App.Current.ApplicationInitialize.BeginInvoke(this, initCompleted, null);
+        }
+
+        public void SetProgress(string progress)
+        {
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using xCapture.Core.ViewModels;
+using SimpleMvvmToolkit;
+using xCapture.Core;
+using xCapture.Wpf.Dialogs;
+
+namespace xCapture.Wpf.Views
+{
+	/// <summary>
+	/// Interaction logic for EditView.xaml
+	/// </summary>
+	public partial class EditView : UserControl
+	{
+		private EditViewModel evm;
+
+		public EditView()
+		{
+			InitializeComponent();
+			// InitializeComponent must run first so the DataContext set in XAML exists. A
+			// DataContext of another type throws InvalidCastException; a null one fails at the
+			// next line.
+			evm = (EditViewModel)this.DataContext;
+            evm.DiscardUnsavedChangesNotice += new EventHandler<NotificationEventArgs<Boolean, Boolean>>(model_DiscardUnsavedChangesNotice);
+            evm.SaveDoubleCheck += new EventHandler<NotificationEventArgs<bool, bool>>(evm_SaveDoubleCheck); 
+		}
+
+        /// <summary>
+        /// Reports true only when the dialog returns true. Cancelling or closing the window (false
+        /// or null) reports false.
+        /// </summary>
+        void evm_SaveDoubleCheck(object sender, NotificationEventArgs<Boolean, Boolean> e)
+        {
+            SaveWindow sw = new SaveWindow();
+            if (sw.ShowDialog() == true)
+            {
+                e.Completed(true);
+            }
+            else
+            {
+                e.Completed(false);
+            }
+        }
+
+        /// <summary>
+        /// Same rule as the save check: anything other than an explicit true keeps the unsaved
+        /// changes.
+        /// </summary>
+        void model_DiscardUnsavedChangesNotice(object sender, NotificationEventArgs<Boolean, Boolean> e)
+        {
+            UnsavedWindow gn = new UnsavedWindow();
+            bool? result = gn.ShowDialog();
+            if (result == true)
+            {
+                e.Completed(true);
+
+            }
+            else
+            {
+                e.Completed(false);
+            }
+        }
+
+		private void UserControl_Initialized(object sender, EventArgs e)
+		{
+
+		}
+		
+		private void UserControl_Loaded(object sender, RoutedEventArgs e)
+		{
+
+		}
+	}
+}
