@@ -9,7 +9,7 @@ namespace xCapture.Core
         /// Directory.Delete; subfolders are emptied before the final non-recursive delete of the
         /// now empty folder.
         /// </summary>
-        public static void DeleteDirectory(string target_dir)
+        public static void DeleteDirectory(this string target_dir)
         {
             // Directory.Delete does not delete read only files.
             // This method is a workaround.

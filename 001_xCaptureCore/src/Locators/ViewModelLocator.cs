@@ -1,5 +1,5 @@
 using xCapture.Core.Services;
-using Microsoft.Practices.Unity;
+using Unity;
 using xCapture.Core.ViewModels;
 using xCapture.Core.Flash;
 
@@ -61,13 +61,13 @@ namespace xCapture.Core.Locators
                         if (AFlash.Instance != null)
                         {
                             if (MainPageViewModel.Current.SettingModel.LastFlashState == AFlash.Instance.FlashStatusAuto())
-                                AFlash.Instance.SetFlashAuto(dontTurnOnRightNow: false);
+                                AFlash.Instance.SetFlashAuto(setStateOnly: false);
 
                             if (MainPageViewModel.Current.SettingModel.LastFlashState == AFlash.Instance.FlashStatusOn())
-                                AFlash.Instance.SetFlashOn(dontTurnOnRightNow: false);
+                                AFlash.Instance.SetFlashOn(setStateOnly: false);
 
                             if (MainPageViewModel.Current.SettingModel.LastFlashState == AFlash.Instance.FlashStatusOff())
-                                AFlash.Instance.SetFlashOff(dontTurnOffRightNow: false);
+                                AFlash.Instance.SetFlashOff(setStateOnly: false);
                         }
 
                     }
@@ -79,13 +79,13 @@ namespace xCapture.Core.Locators
                         if (AFlash.Instance != null)
                         {
                             if (MainPageViewModel.Current.SettingModel.LastFlashState == AFlash.Instance.FlashStatusAuto())
-                                AFlash.Instance.SetFlashAuto(dontTurnOnRightNow: true);
+                                AFlash.Instance.SetFlashAuto(setStateOnly: true);
 
                             if (MainPageViewModel.Current.SettingModel.LastFlashState == AFlash.Instance.FlashStatusOn())
-                                AFlash.Instance.SetFlashOn(dontTurnOnRightNow: true);
+                                AFlash.Instance.SetFlashOn(setStateOnly: true);
 
                             if (MainPageViewModel.Current.SettingModel.LastFlashState == AFlash.Instance.FlashStatusOff())
-                                AFlash.Instance.SetFlashOff(dontTurnOffRightNow: true);
+                                AFlash.Instance.SetFlashOff(setStateOnly: true);
                         }
                     }
 

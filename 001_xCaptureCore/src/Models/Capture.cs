@@ -4,7 +4,6 @@ using System.Windows.Media.Imaging;
 using xCapture.Core.ViewModels;
 using System.Windows;
 using DirectShowLib;
-using DirectShowLib.BDA;
 
 namespace xCapture.Core.Models {
     /// <summary>

@@ -10,6 +10,7 @@ using xCapture.Core.ViewModels;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using ZXing;
+using Capture = xCapture.Core.Models.Capture;
 
 namespace xCapture.Core.Services
 {

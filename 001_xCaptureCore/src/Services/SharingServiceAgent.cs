@@ -6,7 +6,7 @@ using xCapture.Core.Models;
 using System.Threading;
 using System.Windows;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Media.Animation;
 
 using System.ComponentModel.Design;

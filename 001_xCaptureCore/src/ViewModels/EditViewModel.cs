@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using SimpleMvvmToolkit;
 using UndoRedoFramework.Core;
-using UndoRedoFramework.Core.ObjectModel;
 using xCapture.Core.Adorners;
 using xCapture.Core.Services;
 using System.Windows.Media.Imaging;

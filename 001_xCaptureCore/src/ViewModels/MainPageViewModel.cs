@@ -1,7 +1,7 @@
 #region using
 
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Device.Location;

@@ -5,7 +5,6 @@ namespace xCapture.Core.ViewModels
     using System.Windows.Controls;
     using System.Runtime.CompilerServices;
     using System.Windows.Media.Effects;
-    using xCapture.Core.Helper;
     using xCapture.Core.Services;
     using xCapture.Core.Models;
 

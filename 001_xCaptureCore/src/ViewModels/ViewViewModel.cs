@@ -49,7 +49,7 @@ namespace xCapture.Core.ViewModels
             {
                 this.Model = initialModel;
                 this.fileServiceAgent = fileServiceAgent;
-                IsVideo = Helper.Utilities.IsVideoFile(this.Model.SelectedFilePath);
+                IsVideo = Utilities.IsVideoFile(this.Model.SelectedFilePath);
                 // Set on the field without notification; a video starts paused.
                 videoIsPaused = true;
                 // Goes through the setter, so the clamp applies from the start.
@@ -135,7 +135,7 @@ namespace xCapture.Core.ViewModels
 
                 // IsVideo must be updated before VideoIsPaused, because the VideoIsPaused getter
                 // depends on isVideo.
-                IsVideo = Helper.Utilities.IsVideoFile(this.Model.SelectedFilePath);
+                IsVideo = Utilities.IsVideoFile(this.Model.SelectedFilePath);
                 // A newly shown video starts paused. For an image the getter returns false
                 // whatever is stored.
                 VideoIsPaused = IsVideo;
@@ -163,7 +163,7 @@ namespace xCapture.Core.ViewModels
 
             swipeSuccess = true;
 
-            IsVideo = Helper.Utilities.IsVideoFile(this.Model.SelectedFilePath);
+            IsVideo = Utilities.IsVideoFile(this.Model.SelectedFilePath);
             VideoIsPaused = IsVideo;
             // The IsVideo setter has already raised both of these, so listeners receive each one
             // twice.
