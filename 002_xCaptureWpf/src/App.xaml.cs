@@ -9,7 +9,7 @@ namespace xCapture.Wpf
     using System.Windows;
     using System.Windows.Threading;
     using log4net;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Microsoft.Win32;
     using SimpleMvvmToolkit;
     using WPFLocalizeExtension.Engine;

@@ -2,7 +2,7 @@ namespace xCapture.Wpf.Gestures
 {
     using System.Windows.Controls;
     using System.Windows.Ink;
-    using Wpf.Adorners;
+    using xCapture.Core.Adorners;
     /// <summary>
     /// Ink Canvas gesture assignment and implementation
     /// </summary>

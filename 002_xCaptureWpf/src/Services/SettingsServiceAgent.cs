@@ -1,7 +1,6 @@
 namespace xCapture.Wpf.Services
 {
     using System;
-    using xCapture.Core.Constants;
     using xCapture.Core.Services;
     using system = System;
     using System.Xml.Serialization;
@@ -44,36 +43,6 @@ namespace xCapture.Wpf.Services
         }
 
         /// <summary>
-        /// Unlike the other methods here, this rethrows after logging, so callers see a failed
-        /// save.
-        /// </summary>
-        public void PersistSettings()
-        {
-            try
-            {
-                Properties.ApplicationSettings.Default.FirstRun = false;
-                // The stored default resolution changes only when an item is selected; otherwise
-                // the saved key stays as it was.
-                if (Core.Locators.ViewModelLocator.MainStatic.General.SelectedItem != null)
-                {
-                    Properties.ApplicationSettings.Default.DefaultMediumResolution =
-                        (Core.Locators.ViewModelLocator.MainStatic.General.SelectedItem as
-                        Core.ItemContracts.ResolutionItemContract).Key;
-                }
-
-                Properties.ApplicationSettings.Default.StrengthenConvertSymbols =
-                    Core.Locators.ViewModelLocator.MainStatic.StrengthenConvertSymbols;
-
-                Properties.ApplicationSettings.Default.Save();
-            }
-            catch (system.Exception e)
-            {
-                log.Error(e);
-                throw;
-            }
-        }
-
-        /// <summary>
         /// Returns null when reading the location throws, so callers must handle having no
         /// location.
         /// </summary>
@@ -81,7 +50,7 @@ namespace xCapture.Wpf.Services
         {
             try
             {
-                return Core.Locators.ViewModelLocator.MainStatic.MinLocationProperty;
+                return Core.ViewModels.MainPageViewModel.Current.GPSCoords;
             }
             catch (Exception e)
             {

@@ -110,7 +110,7 @@ namespace xCapture.Wpf.Strokes
         Ellipse previousCircle;
         public bool EraserSelected()
         {
-             if (toolMode == AnnotateToolTypes.Eraser)
+             if (toolMode == AnnotateToolTypes.EraserStroke)
                  return true;
              else return false; 
         }
@@ -194,7 +194,7 @@ namespace xCapture.Wpf.Strokes
 
         /// <summary>
         /// Redraws the preview for the current tool from startPoint to pt. Tools other than
-        /// Highlighter, Circle and Line get no preview. The brush is built from the renderer's ink
+        /// Rectangle, Circle and Arrow get no preview. The brush is built from the renderer's ink
         /// colour by a string round trip.
         /// </summary>
         void InputMove(Point pt)
@@ -205,7 +205,7 @@ namespace xCapture.Wpf.Strokes
                brush = (Brush)bc.ConvertFromString(c.ToString());
 
 
-            if (toolMode == AnnotateToolTypes.Highlighter)
+            if (toolMode == AnnotateToolTypes.Rectangle)
             {
                 if (previousRectangle != null)
                 {
@@ -252,7 +252,7 @@ namespace xCapture.Wpf.Strokes
                 previousCircle = circle;
             }
 
-            else if (toolMode == AnnotateToolTypes.Line)
+            else if (toolMode == AnnotateToolTypes.Arrow)
             {
                 
                 if (previousLine != null)
@@ -291,7 +291,7 @@ namespace xCapture.Wpf.Strokes
 
                 switch (toolMode)
                 {
-                    case AnnotateToolTypes.Highlighter:
+                    case AnnotateToolTypes.Rectangle:
                         Strokes.Remove(e.Stroke);
                         newstroke = new SquareStroke(e.Stroke.StylusPoints);
                         break;
@@ -299,7 +299,7 @@ namespace xCapture.Wpf.Strokes
                         Strokes.Remove(e.Stroke);
                         newstroke = new CircleStroke(e.Stroke.StylusPoints);
                         break;
-                    case AnnotateToolTypes.TextBox:
+                    case AnnotateToolTypes.Text:
                         Strokes.Remove(e.Stroke);
                         try
                         {
@@ -344,7 +344,7 @@ namespace xCapture.Wpf.Strokes
                         }
                         
                         break;
-                    case AnnotateToolTypes.Line:
+                    case AnnotateToolTypes.Arrow:
                         Strokes.Remove(e.Stroke);
                         newstroke = new ArrowStroke(e.Stroke.StylusPoints);
                         break;

@@ -9,7 +9,7 @@ using System.Windows.Media;
 namespace xCapture.Wpf.Strokes
 {
     // define the surrogate
-    public class TextStroke : Stroke
+    public partial class TextStroke : Stroke
     {
         /// <summary>
         /// Draws nothing itself; the visible comment is the AnnotateControl. The four frame points

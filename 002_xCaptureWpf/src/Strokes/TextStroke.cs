@@ -5,8 +5,6 @@ using System.Windows.Input;
 using System.Windows.Input.StylusPlugIns;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using xCapture.Core.Graphics;
-using xCapture.Core.Constants;
 
 namespace xCapture.Wpf.Strokes
 {
@@ -57,8 +55,8 @@ namespace xCapture.Wpf.Strokes
         }
 
         /// <summary>
-        /// Correspong Annotate Data for Annotate Controls to Undo/Redo
+        /// When the stroke was made.
         /// </summary>
-        public AnnotateData CorrespondingData { get; set; }
+        public DateTime CreatedAt { get; set; }
     }
 }

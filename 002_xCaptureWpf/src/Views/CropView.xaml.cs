@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using xCapture.Wpf.Adorners;
+using xCapture.Core.Adorners;
 
 namespace xCapture.Wpf.Views
 {
