@@ -7,6 +7,7 @@ using xCapture.Core.Services;
 using xCapture.Core.ViewModels;
 using xCapture.Wpf.Services;
 using Unity;
+using WPFLocalizeExtension.Extensions;
 
 namespace xCapture.Tests
 {
@@ -56,6 +57,21 @@ namespace xCapture.Tests
             {
                 MainPageViewModel.Current.SettingModel = previous;
             }
+        }
+
+        [Fact]
+        public void ChoosingALanguageChangesTheProgramsStrings()
+        {
+            var settings = new SettingsViewModel(new SettingsServiceAgent(), null);
+            string text;
+
+            settings.IsLanguageDEDE = true;
+            new LocTextExtension("xCapturePro:Resources:GPS_Unavailable").ResolveLocalizedValue(out text);
+            Assert.Equal("GPS nicht verfügbar", text);
+
+            settings.IsLanguageENUS = true;
+            new LocTextExtension("xCapturePro:Resources:GPS_Unavailable").ResolveLocalizedValue(out text);
+            Assert.Equal("GPS Unavailable", text);
         }
     }
 }

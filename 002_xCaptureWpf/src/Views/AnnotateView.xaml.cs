@@ -47,12 +47,14 @@ namespace xCapture.Wpf.Views
 
         private void UndoAnnotateControls(object sender, RoutedEventArgs e)
         {
+            avm.RefModelDirtinessUndo();
             // Peeks, without popping, at the stroke set that undo will restore.
             SyncAnnotateControls(avm.URContext.PeekUndoStack() as StrokeCollection);
         }
 
         private void RedoAnnotateControls(object sender, RoutedEventArgs e)
         {
+            avm.RefModelDirtinessRedo();
             SyncAnnotateControls(avm.URContext.PeekRedoStack() as StrokeCollection);
         }
 
@@ -128,6 +130,129 @@ namespace xCapture.Wpf.Views
                     e.Cancel = true;
                 }
             }
+        }
+
+        private void canvasAnnotate_StrokeCollected(object sender, InkCanvasStrokeCollectedEventArgs e)
+        {
+            avm.NotifyStrokesPropertyChanging.Execute(canvasAnnotate);
+        }
+
+        /// <summary>
+        /// Editing a note's text changes the picture, so it is then unsaved.
+        /// </summary>
+        private void canvasAnnotate_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            avm.SelectedFileIsDirty();
+        }
+
+        private void SelectPen_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectPen();
+        }
+
+        private void SelectPencil_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectPencil();
+        }
+
+        private void SelectHighlighter_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectHighlighter();
+        }
+
+        private void SelectEraseStroke_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectEraseStroke();
+        }
+
+        private void SelectSelector_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectSelector();
+        }
+
+        private void SelectText_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectText();
+        }
+
+        private void SelectSquare_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectSquare();
+        }
+
+        private void SelectCircle_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectCircle();
+        }
+
+        private void SelectArrow_Click(object sender, RoutedEventArgs e)
+        {
+            avm.SelectArrow();
+        }
+
+        private void ViewColorChoices_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ViewColorChoices();
+        }
+
+        private void ChooseColorWhite_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorWhite();
+        }
+
+        private void ChooseColorRed_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorRed();
+        }
+
+        private void ChooseColorOrange_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorOrange();
+        }
+
+        private void ChooseColorYellow_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorYellow();
+        }
+
+        private void ChooseColorGreen_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorGreen();
+        }
+
+        private void ChooseColorBlue_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorBlue();
+        }
+
+        private void ChooseColorPurple_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorPurple();
+        }
+
+        private void ChooseColorBlack_Click(object sender, RoutedEventArgs e)
+        {
+            avm.ChooseColorBlack();
+        }
+
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            avm.NavigateBack();
+        }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+            avm.NavigateToHelp();
+        }
+
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            avm.NavigateToSettings();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            avm.Exit();
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using xCapture.Core.Adorners;
+using xCapture.Core.ViewModels;
 
 namespace xCapture.Wpf.Views
 {
@@ -27,6 +28,26 @@ namespace xCapture.Wpf.Views
             // The initial crop box starts at (50,50) and is half the rendered size. For example,
             // 800x600 gives 400x300.
             layer.Add(new CroppingAdorner(imageMain, new Rect(50, 50, imageMain.ActualWidth / 2, imageMain.ActualHeight / 2)));
+        }
+
+        private void Save_Click(object sender, RoutedEventArgs e)
+        {
+            ((CropViewModel)this.DataContext).Save();
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            ((CropViewModel)this.DataContext).Cancel();
+        }
+
+        private void Capture_Click(object sender, RoutedEventArgs e)
+        {
+            ((CropViewModel)this.DataContext).NavigateToCapture();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            ((CropViewModel)this.DataContext).Exit();
         }
     }
 }

@@ -71,5 +71,73 @@ namespace xCapture.Wpf.Views
 		{
 
 		}
+
+        private void RotateCCW_Click(object sender, RoutedEventArgs e)
+        {
+            evm.RotateCCW();
+        }
+
+        private void RotateCW_Click(object sender, RoutedEventArgs e)
+        {
+            evm.RotateCW();
+        }
+
+        private void FlipHorizontal_Click(object sender, RoutedEventArgs e)
+        {
+            evm.FlipHorizontal();
+        }
+
+        private void FlipVertical_Click(object sender, RoutedEventArgs e)
+        {
+            evm.FlipVertical();
+        }
+
+        private void Brightness_Click(object sender, RoutedEventArgs e)
+        {
+            evm.AdjustBrightness();
+        }
+
+        private void Contrast_Click(object sender, RoutedEventArgs e)
+        {
+            evm.AdjustContrast();
+        }
+
+        /// <summary>
+        /// Runs before the Undo command, so dirtiness is judged on the history as it stands.
+        /// </summary>
+        private void Undo_Click(object sender, RoutedEventArgs e)
+        {
+            evm.RefModelDirtinessUndo();
+        }
+
+        private void Redo_Click(object sender, RoutedEventArgs e)
+        {
+            evm.RefModelDirtinessRedo();
+        }
+
+        private void CancelCrop_Click(object sender, RoutedEventArgs e)
+        {
+            evm.CancelCrop();
+        }
+
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            evm.NavigateBack();
+        }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+            evm.NavigateToHelp();
+        }
+
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            evm.NavigateToSettings();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            evm.Exit();
+        }
 	}
 }

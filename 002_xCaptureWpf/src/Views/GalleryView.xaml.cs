@@ -121,5 +121,35 @@ namespace xCapture.Wpf.Views
                 }
             }
         }
+
+        private void ViewLastCaptured_Click(object sender, RoutedEventArgs e)
+        {
+            model.NavigateToViewLastCaptured();
+        }
+
+        private void Edit_Click(object sender, RoutedEventArgs e)
+        {
+            model.NavigateToEdit();
+        }
+
+        private void Capture_Click(object sender, RoutedEventArgs e)
+        {
+            model.NavigateToCapture();
+        }
+
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            model.NavigateToSettings();
+        }
+
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            model.NavigateBack();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            model.Exit();
+        }
 	}
 }

@@ -20,5 +20,10 @@ namespace xCapture.Wpf.Views
             InitializeComponent();
         }
 
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            ((HelpViewModel)this.DataContext).NavigateBack();
+        }
+
     }
 }

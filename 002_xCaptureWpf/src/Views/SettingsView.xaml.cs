@@ -29,5 +29,25 @@ namespace xCapture.Wpf.Views
         
             gn.ShowDialog();
         }
+
+        private void FolderBrowse_Click(object sender, RoutedEventArgs e)
+        {
+            ((SettingsViewModel)this.DataContext).FolderBrowseDialog();
+        }
+
+        private void Back_Click(object sender, RoutedEventArgs e)
+        {
+            ((SettingsViewModel)this.DataContext).NavigateBack();
+        }
+
+        private void Capture_Click(object sender, RoutedEventArgs e)
+        {
+            ((SettingsViewModel)this.DataContext).NavigateToCapture();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            ((SettingsViewModel)this.DataContext).Exit();
+        }
     }
 }
