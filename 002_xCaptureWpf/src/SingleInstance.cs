@@ -72,12 +72,20 @@ namespace xCapture.Wpf
 
         private static void SignalFirstInstance(string channelName, IList<string> args)
         {
-            using (var client = new NamedPipeClientStream(".", channelName, PipeDirection.Out))
+            try
             {
-                client.Connect(5000);
-                var writer = new StreamWriter(client);
-                writer.Write(string.Join("\0", args));
-                writer.Flush();
+                using (var client = new NamedPipeClientStream(".", channelName, PipeDirection.Out))
+                {
+                    client.Connect(5000);
+                    var writer = new StreamWriter(client);
+                    writer.Write(string.Join("\0", args));
+                    writer.Flush();
+                }
+            }
+            catch (Exception)
+            {
+                // The first instance could not be reached (it is still starting or is closing);
+                // this launch ends all the same.
             }
         }
     }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Input;
 
@@ -60,32 +61,73 @@ namespace SimpleMvvmToolkit
         }
     }
 
-    /// <summary>Delivers a message to every handler registered for its token.</summary>
+    /// <summary>
+    /// Delivers a message to every handler registered for its token. A handler's target is held
+    /// weakly, so a view model that is no longer used stops receiving messages once collected.
+    /// </summary>
     public class MessageBus
     {
         public static readonly MessageBus Default = new MessageBus();
 
-        private readonly List<Tuple<string, EventHandler<NotificationEventArgs>, SynchronizationContext>> handlers =
-            new List<Tuple<string, EventHandler<NotificationEventArgs>, SynchronizationContext>>();
+        private readonly List<Registration> registrations = new List<Registration>();
 
         public void Register(string token, EventHandler<NotificationEventArgs> handler)
         {
-            lock (handlers)
-                handlers.Add(Tuple.Create(token, handler, SynchronizationContext.Current));
+            lock (registrations)
+                registrations.Add(new Registration(token, handler));
         }
 
         /// <summary>A handler registered on a thread with a SynchronizationContext runs through it.</summary>
         public void Notify(string token, object sender, NotificationEventArgs e)
         {
-            List<Tuple<string, EventHandler<NotificationEventArgs>, SynchronizationContext>> receivers;
-            lock (handlers)
-                receivers = handlers.FindAll(h => h.Item1 == token);
+            var receivers = new List<Tuple<EventHandler<NotificationEventArgs>, SynchronizationContext>>();
+            lock (registrations)
+            {
+                registrations.RemoveAll(r => !r.IsAlive);
+                foreach (var registration in registrations.FindAll(r => r.Token == token))
+                {
+                    var handler = registration.CreateHandler();
+                    if (handler != null)
+                        receivers.Add(Tuple.Create(handler, registration.Context));
+                }
+            }
             foreach (var receiver in receivers)
             {
-                if (receiver.Item3 == null || receiver.Item3 == SynchronizationContext.Current)
-                    receiver.Item2(sender, e);
+                if (receiver.Item2 == null || receiver.Item2 == SynchronizationContext.Current)
+                    receiver.Item1(sender, e);
                 else
-                    receiver.Item3.Send(state => receiver.Item2(sender, e), null);
+                    receiver.Item2.Send(state => receiver.Item1(sender, e), null);
+            }
+        }
+
+        private class Registration
+        {
+            private readonly WeakReference target;
+            private readonly MethodInfo method;
+
+            public Registration(string token, EventHandler<NotificationEventArgs> handler)
+            {
+                Token = token;
+                Context = SynchronizationContext.Current;
+                target = handler.Target == null ? null : new WeakReference(handler.Target);
+                method = handler.Method;
+            }
+
+            public string Token { get; private set; }
+
+            public SynchronizationContext Context { get; private set; }
+
+            public bool IsAlive
+            {
+                get { return target == null || target.IsAlive; }
+            }
+
+            public EventHandler<NotificationEventArgs> CreateHandler()
+            {
+                object instance = target == null ? null : target.Target;
+                if (target != null && instance == null)
+                    return null;
+                return (EventHandler<NotificationEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<NotificationEventArgs>), instance, method);
             }
         }
     }

@@ -23,6 +23,11 @@ namespace WPFMediaKit.DirectShow.Controls
     {
         private Timer timer;
 
+        public VideoCaptureElement()
+        {
+            Unloaded += (sender, e) => Close();
+        }
+
         public event EventHandler<VideoSampleArgs> NewVideoSample;
 
         public string CapturePreviewCompression { get; set; }
