@@ -39,8 +39,6 @@ namespace xCapture.Wpf
         public static bool InitializeAsFirstInstance(string uniqueName)
         {
             string channelName = uniqueName + Environment.UserName;
-            string[] args = NativeMethods.CommandLineToArgvW(Environment.CommandLine);
-
             bool firstInstance;
             singleInstanceMutex = new Mutex(true, channelName, out firstInstance);
             if (firstInstance)
@@ -49,7 +47,7 @@ namespace xCapture.Wpf
             }
             else
             {
-                SignalFirstInstance(channelName, args);
+                SignalFirstInstance(channelName, NativeMethods.CommandLineToArgvW(Environment.CommandLine));
             }
 
             return firstInstance;
