@@ -106,6 +106,10 @@ namespace xCapture.Wpf
         {
             try
             {
+                // MainWindow's view model resolves the settings agent, so it is registered first.
+                ViewModelLocator.Container.RegisterType<ISettingsServiceAgent, SettingsServiceAgent>();
+                ISettingsServiceAgent settingsAgent = ViewModelLocator.Container.Resolve<ISettingsServiceAgent>();
+
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Invoker(() =>
                 {
                     this.MainWindow = new MainWindow();
@@ -113,9 +117,6 @@ namespace xCapture.Wpf
                     // The splash is activated again so it stays in front of the new main window.
                     splashWindow.Activate();
                 }));
-
-                ViewModelLocator.Container.RegisterType<ISettingsServiceAgent, SettingsServiceAgent>();
-                ISettingsServiceAgent settingsAgent = ViewModelLocator.Container.Resolve<ISettingsServiceAgent>();
 
                 IFileServiceAgent fileAgent = new FileServiceAgent(settingsAgent);
                 // Thumbnails and location load in the background and are not awaited, so the
@@ -141,7 +142,7 @@ namespace xCapture.Wpf
         {
             try
             {
-                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                CultureInfo culture = ViewModelLocator.Container.Resolve<ISettingsServiceAgent>().LoadSettings().Culture;
                 log.Debug("Setting Culture to: " + culture.Name.ToLower());
                 // The culture is set on the UI thread, and Invoke waits until it is applied.
                 this.Dispatcher.Invoke(() => LocalizeDictionary.Instance.Culture = CultureInfo.GetCultureInfo(culture.Name));

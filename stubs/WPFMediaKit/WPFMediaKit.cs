@@ -18,10 +18,16 @@ namespace WPFMediaKit.DirectShow.MediaPlayers
 
 namespace WPFMediaKit.DirectShow.Controls
 {
-    /// <summary>Plays from EndInit until Stop or Close, raising a blank frame at its FPS while sample grabbing is on.</summary>
+    /// <summary>
+    /// Plays from EndInit until Stop or Close, raising a blank frame at its FPS while sample grabbing
+    /// is on. Frames come one at a time, as from a capture graph's sample thread: the timer is
+    /// one-shot and re-armed after each frame.
+    /// </summary>
     public class VideoCaptureElement : FrameworkElement
     {
         private Timer timer;
+        private int period;
+        private volatile bool photoRequested;
 
         public VideoCaptureElement()
         {
@@ -50,18 +56,38 @@ namespace WPFMediaKit.DirectShow.Controls
         {
             base.EndInit();
             Stop();
-            int period = 1000 / Math.Max(FPS, 1);
-            timer = new Timer(state =>
+            photoRequested = false;
+            period = 1000 / Math.Max(FPS, 1);
+            // This constructor hands the timer itself to the callback as its state.
+            timer = new Timer(state => Tick((Timer)state));
+            timer.Change(period, Timeout.Infinite);
+        }
+
+        private void Tick(Timer current)
+        {
+            if (photoRequested)
             {
-                if (EnableSampleGrabbing)
-                    RaiseSample(DesiredPixelWidth, DesiredPixelHeight);
-            }, null, period, period);
+                photoRequested = false;
+                RaiseSample(DesiredCaptureWidth, DesiredCaptureHeight);
+            }
+            else if (EnableSampleGrabbing)
+            {
+                RaiseSample(DesiredPixelWidth, DesiredPixelHeight);
+            }
+            lock (this)
+            {
+                if (timer == current)
+                    current.Change(period, Timeout.Infinite);
+            }
         }
 
         public void Stop()
         {
-            timer?.Dispose();
-            timer = null;
+            lock (this)
+            {
+                timer?.Dispose();
+                timer = null;
+            }
         }
 
         public void Close()
@@ -69,9 +95,11 @@ namespace WPFMediaKit.DirectShow.Controls
             Stop();
         }
 
+        /// <summary>The still frame, at capture size, comes on the next tick while the element plays.</summary>
         public void TriggerPhoto()
         {
-            RaiseSample(DesiredCaptureWidth, DesiredCaptureHeight);
+            if (IsPlaying)
+                photoRequested = true;
         }
 
         private void RaiseSample(int width, int height)

@@ -23,6 +23,7 @@ namespace xCapture.Tests
             settings.IsImageQualityLow = true;
             settings.IsCaptureType1D = true;
             settings.GalleryPath = gallery;
+            settings.IsLanguageFRCA = true;
 
             settings.NavigateBack();
 
@@ -31,6 +32,7 @@ namespace xCapture.Tests
             Assert.Same(Quality.Low, loaded.ImageQuality);
             Assert.Same(CodeCaptureType.OneD, loaded.CodeCapture);
             Assert.Equal(new DirectoryInfo(gallery).FullName, loaded.GalleryPath.FullName);
+            Assert.Equal("fr-CA", loaded.Culture.Name);
             Assert.Same(settings.Model, MainPageViewModel.Current.SettingModel);
         }
 

@@ -253,6 +253,7 @@ namespace xCapture.Core.Services
         {
             try
             {
+                settingModel = settingServiceAgent.LoadSettings();
                 // Both branches switch the hardware torch off, so the torch is dark after this
                 // call whatever state was recorded.
                 if (settingModel.LastTorchState == TorchStates.On.ToString())

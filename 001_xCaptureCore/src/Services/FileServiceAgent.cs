@@ -529,7 +529,7 @@ namespace xCapture.Core.Services
                 var decLon = Utilities.ConvertGeoCoordinateToDecDegSec(location.Longitude);
 
                 // negative lon means W
-                if (decLon[0] < 0)
+                if (location.Longitude < 0)
                 {
                     // Only degrees carry the sign; the hemisphere goes into the Ref tag, since
                     // EXIF stores unsigned values.
@@ -546,7 +546,7 @@ namespace xCapture.Core.Services
                 var decLat = Utilities.ConvertGeoCoordinateToDecDegSec(location.Latitude);
 
                 // negative lat means S
-                if (decLat[0] < 0)
+                if (location.Latitude < 0)
                 {
                     decLat[0] = Math.Abs(decLat[0]);
                     latRef = ExifLibrary.GPSLatitudeRef.South;

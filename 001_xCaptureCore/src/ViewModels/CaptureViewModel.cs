@@ -94,9 +94,8 @@ namespace xCapture.Core.ViewModels
                 this.RegisterToReceiveMessages("CheckTorch", this.OnCheckTorch);
                 this.RegisterToReceiveMessages("Capture", this.OnCapture);
 
-                // The timer and display handlers are weak, so they do not keep the view model
-                // alive. The power-mode handler is a strong subscription to a static event, so it
-                // stays attached for the life of the process.
+                // The timer, display and power-mode handlers are weak, so they do not keep the view
+                // model alive.
                 timer.Elapsed += new WeakEventHandler<ElapsedEventArgs>(timer_Elapsed).Handler;
                 // The timer only runs while a recording or scan is active. Capture() starts it.
                 timer.Stop();
@@ -107,7 +106,7 @@ namespace xCapture.Core.ViewModels
                 // wait on file I/O.
                 scanPlayer.LoadAsync();
 
-                Microsoft.Win32.SystemEvents.PowerModeChanged += new Microsoft.Win32.PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
+                Microsoft.Win32.SystemEvents.PowerModeChanged += new WeakEventHandler<Microsoft.Win32.PowerModeChangedEventArgs>(SystemEvents_PowerModeChanged).Handler;
             }
             catch (Exception ex)
             {

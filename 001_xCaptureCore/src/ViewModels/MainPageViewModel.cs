@@ -343,10 +343,10 @@ namespace xCapture.Core.ViewModels
                     screenHistory.Clear();
                     Navigate(e.Message);
                 }
-                else if (e.Message == "Settings" || e.Message == "Help")
+                else if (e.Message == "Settings" || e.Message == "Help" || e.Message == "Crop")
                 {
-                    // The current page is pushed so Back returns to where Settings or Help was
-                    // opened from.
+                    // The current page is pushed so Back returns to where Settings, Help or Crop
+                    // was opened from.
                     screenHistory.Push(currentPage);
                     Navigate(e.Message);
                 }

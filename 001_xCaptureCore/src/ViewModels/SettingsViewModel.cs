@@ -572,14 +572,14 @@ namespace xCapture.Core.ViewModels
         public string Language
         {
             get { return this.language; }
-            // Unlike the other settings, the language lives on LocalizeDictionary rather than on
-            // Model, so the UI switches culture as soon as this is set, before any save.
+            // The UI switches culture as soon as this is set; Model keeps it for the next save.
             set
             {
                 this.language = value;
                 // GetCultureInfo throws CultureNotFoundException for an unknown name and
                 // ArgumentNullException for null. The field is already updated by then.
                 LocalizeDictionary.Instance.Culture = CultureInfo.GetCultureInfo(language);
+                Model.Culture = LocalizeDictionary.Instance.Culture;
                 this.NotifyPropertyChanged(m => this.Language);
             }
         }

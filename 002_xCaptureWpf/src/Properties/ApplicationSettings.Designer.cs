@@ -112,7 +112,7 @@ namespace xCapture.Wpf.Properties {
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("Off")]
         public string LastTorchState {
             get { return (string)this["LastTorchState"]; }
             set { this["LastTorchState"] = value; }
