@@ -74,7 +74,8 @@ namespace UndoRedoFramework.Core
             to.Push(new KeyValuePair<IUndoableProperty, object>(entry.Key, entry.Key.Value));
             entry.Key.Value = entry.Value;
             StacksChanged();
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(entry.Key.Name));
+            // Raised for the property's owner, as bindings find their listeners by the sender.
+            PropertyChanged?.Invoke(entry.Key.Owner, new PropertyChangedEventArgs(entry.Key.Name));
         }
 
         private void StacksChanged()
@@ -116,6 +117,8 @@ namespace UndoRedoFramework.Core
 
     internal interface IUndoableProperty
     {
+        object Owner { get; }
+
         string Name { get; }
 
         object Value { get; set; }
@@ -130,10 +133,13 @@ namespace UndoRedoFramework.Core
 
         public UndoableProperty(object owner, string name, UndoRedoContext context, T initialValue)
         {
+            Owner = owner;
             Name = name;
             this.context = context;
             value = initialValue;
         }
+
+        public object Owner { get; private set; }
 
         public string Name { get; private set; }
 

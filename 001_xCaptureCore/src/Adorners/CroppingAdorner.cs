@@ -30,20 +30,23 @@ namespace xCapture.Core.Adorners
         }
 
         /// <summary>
-        /// The adorned element's rendered pixels inside the crop rectangle, flipped on each axis
-        /// whose scale is -1.
+        /// The adorned element's rendered pixels inside the crop rectangle, as the user sees them:
+        /// the render carries the element's LayoutTransform (rotation and flip), and the rectangle,
+        /// in the element's own coordinates, is mapped through it. The flip factors that the caller
+        /// hands in are therefore already in the result and are not applied again.
         /// </summary>
         public BitmapSource BpsCrop(double scaleX, double scaleY)
         {
             var element = (FrameworkElement)AdornedElement;
-            var rendered = new RenderTargetBitmap((int)element.ActualWidth, (int)element.ActualHeight, 96d, 96d, PixelFormats.Pbgra32);
+            var transform = element.LayoutTransform;
+            var bounds = transform.TransformBounds(new Rect(0, 0, element.ActualWidth, element.ActualHeight));
+            var rendered = new RenderTargetBitmap((int)bounds.Width, (int)bounds.Height, 96d, 96d, PixelFormats.Pbgra32);
             rendered.Render(element);
 
-            var area = Rect.Intersect(cropRect, new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
-            BitmapSource cropped = new CroppedBitmap(rendered, new Int32Rect((int)area.X, (int)area.Y, (int)area.Width, (int)area.Height));
-            if (scaleX == -1 || scaleY == -1)
-                cropped = new TransformedBitmap(cropped, new ScaleTransform(scaleX == -1 ? -1 : 1, scaleY == -1 ? -1 : 1));
-            return cropped;
+            var area = transform.TransformBounds(cropRect);
+            area.Offset(-bounds.X, -bounds.Y);
+            area.Intersect(new Rect(0, 0, rendered.PixelWidth, rendered.PixelHeight));
+            return new CroppedBitmap(rendered, new Int32Rect((int)area.X, (int)area.Y, (int)area.Width, (int)area.Height));
         }
 
         private void SetCropRect(Rect rect)

@@ -28,6 +28,8 @@ namespace xCapture.Wpf.Views
             // Text uses two thirds of the view model's factor. For example, 1.5 gives 0.99.
             canvasAnnotate.TextDimFactor = avm.dimFactor * 0.66;
             canvasAnnotate.ImageHeight = avm.ImageHeight;
+            canvasAnnotate.PreviewMouseDown += canvasAnnotate_PreviewDown;
+            canvasAnnotate.PreviewStylusDown += canvasAnnotate_PreviewDown;
         }
 
         private void avm_SaveDoubleCheck(object sender, NotificationEventArgs<bool, bool> e)
@@ -132,7 +134,12 @@ namespace xCapture.Wpf.Views
             }
         }
 
-        private void canvasAnnotate_StrokeCollected(object sender, InkCanvasStrokeCollectedEventArgs e)
+        /// <summary>
+        /// Runs before a pen, shape, text or eraser stroke changes the strokes, so the undo
+        /// history keeps the strokes as they were; a stylus raises both events, which the
+        /// history's batching merges.
+        /// </summary>
+        private void canvasAnnotate_PreviewDown(object sender, RoutedEventArgs e)
         {
             avm.NotifyStrokesPropertyChanging.Execute(canvasAnnotate);
         }
