@@ -288,6 +288,9 @@ namespace ExifLibrary
                     {
                         w.Write((uint)(dataAt + values.Length));
                         values.Write(bytes, 0, bytes.Length);
+                        // TIFF puts each value on a word boundary.
+                        if (values.Length % 2 == 1)
+                            values.WriteByte(0);
                     }
                 }
                 if (pointsToGps)

@@ -29,6 +29,18 @@ namespace System.Device.Location
         {
             get { return double.IsNaN(Latitude) || double.IsNaN(Longitude); }
         }
+
+        public static bool operator ==(GeoCoordinate left, GeoCoordinate right)
+        {
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+                return ReferenceEquals(left, right);
+            return left.Latitude.Equals(right.Latitude) && left.Longitude.Equals(right.Longitude);
+        }
+
+        public static bool operator !=(GeoCoordinate left, GeoCoordinate right)
+        {
+            return !(left == right);
+        }
     }
 
     public class GeoPosition<T>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace xCapture.Core.Services
 {
@@ -99,19 +100,19 @@ namespace xCapture.Core.Services
                         // Every component is negated so the result is negative for the western
                         // hemisphere.
                         lonstring = Utilities.ConvertDegreeAngleToDouble(
-                            -(double)degreeLonValue[0], -(double)degreeLonValue[1], -(double)degreeLonValue[2]).ToString();
+                            -(double)degreeLonValue[0], -(double)degreeLonValue[1], -(double)degreeLonValue[2]).ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
                         lonstring =
                             Utilities.ConvertDegreeAngleToDouble(
-                                (double)degreeLonValue[0], (double)degreeLonValue[1], (double)degreeLonValue[2]).ToString();
+                                (double)degreeLonValue[0], (double)degreeLonValue[1], (double)degreeLonValue[2]).ToString(CultureInfo.InvariantCulture);
                     }
 
                     double lonResult;
                     try
                     {
-                        lonResult = Convert.ToDouble(lonstring);
+                        lonResult = Convert.ToDouble(lonstring, CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -137,19 +138,19 @@ namespace xCapture.Core.Services
                         if (nsValue == GPSLatitudeRef.South.ToString())
                         {
                             latstring = Utilities.ConvertDegreeAngleToDouble(
-                                -(double)degreeLatValue[0], -(double)degreeLatValue[1], -(double)degreeLatValue[2]).ToString();
+                                -(double)degreeLatValue[0], -(double)degreeLatValue[1], -(double)degreeLatValue[2]).ToString(CultureInfo.InvariantCulture);
                         }
                         else
                         {
                             latstring =
                                 Utilities.ConvertDegreeAngleToDouble(
-                                    (double)degreeLatValue[0], (double)degreeLatValue[1], (double)degreeLatValue[2]).ToString();
+                                    (double)degreeLatValue[0], (double)degreeLatValue[1], (double)degreeLatValue[2]).ToString(CultureInfo.InvariantCulture);
                         }
 
                         double latresult;
                         try
                         {
-                            latresult = Convert.ToDouble(latstring);
+                            latresult = Convert.ToDouble(latstring, CultureInfo.InvariantCulture);
                         }
                         catch
                         {

@@ -36,11 +36,26 @@ namespace xCapture.Wpf.Views
         private void model_DeleteItemsNotice(object sender, NotificationEventArgs<string, bool> e)
         {
             DeleteWindow dw = new DeleteWindow();
-            e.Completed(dw.ShowDialog() == true);
+            bool confirmed = dw.ShowDialog() == true;
+            // A played video stays open in the media element until it is closed.
+            if (confirmed)
+                mediaView.Close();
+            e.Completed(confirmed);
+        }
+
+        /// <summary>
+        /// A pinch zooms the image by its scale.
+        /// </summary>
+        private void Zoom_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+        {
+            vvm.ImageZoomFactor *= e.DeltaManipulation.Scale.X;
         }
 
         private void Swipe_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
+            // A pinch is not also a swipe.
+            if (e.TotalManipulation.Scale.X != 1)
+                return;
             double horizontal = e.TotalManipulation.Translation.X;
             vvm.SwipeToNext(Math.Abs(horizontal), horizontal < 0);
         }
