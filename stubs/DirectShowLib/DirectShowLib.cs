@@ -1,6 +1,7 @@
 // Stand-in for the DirectShowLib library (camera enumeration through DirectShow), which NuGet
-// does not serve here: a camera is a device, so this plain stand-in reports one video input and
-// holds only the members that xCapture calls (see README.md).
+// does not serve here: a camera is a device, so this plain stand-in reports two video inputs, a
+// rear and a front camera as on the tablets, and holds only the members that xCapture calls
+// (see README.md).
 using System;
 
 namespace DirectShowLib
@@ -23,12 +24,16 @@ namespace DirectShowLib
         /// <summary>A PnP moniker: the vendor id stands at offset 24 and the product id at 33.</summary>
         public string DevicePath { get; private set; }
 
-        /// <summary>One stand-in camera for the video input category, none for any other.</summary>
+        /// <summary>Two stand-in cameras, rear then front, for the video input category, none for any other.</summary>
         public static DsDevice[] GetDevicesOfCat(Guid filterCategory)
         {
             if (filterCategory != FilterCategory.VideoInputDevice)
                 return new DsDevice[0];
-            return new[] { new DsDevice("Stand-in Camera", @"@device:pnp:\\?\usb#vid_0000&pid_0000&mi_00#stand-in#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global") };
+            return new[]
+            {
+                new DsDevice("Stand-in Rear Camera", @"@device:pnp:\\?\usb#vid_0000&pid_0001&mi_00#stand-in#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global"),
+                new DsDevice("Stand-in Front Camera", @"@device:pnp:\\?\usb#vid_0000&pid_0002&mi_00#stand-in#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global")
+            };
         }
     }
 }

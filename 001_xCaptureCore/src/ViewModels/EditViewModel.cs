@@ -495,12 +495,14 @@ namespace xCapture.Core.ViewModels
                     originalFilePath = Model.PreviousFilePath;                                             
                 }
 
-                // reset rotation and flip values
+                // reset rotation, flip, brightness and contrast values: the cropped file carries them
                 ImageRotation -= ImageRotation;
                 if (ScaleTransX == -1)
                     ScaleTransX = 1;
                 if (ScaleTransY == -1)
                     ScaleTransY = 1;
+                BrightnessValue = 0;
+                ContrastValue = 0;
 
                 // Undo history ends at the cropped file.
                 URContext.ClearStacks();

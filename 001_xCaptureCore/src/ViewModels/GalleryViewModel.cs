@@ -349,6 +349,7 @@ namespace xCapture.Core.ViewModels
 
         public void NavigateToViewLastCaptured()
         {
+            MainPageViewModel.Current.EditModel.SelectedFilePath = MainPageViewModel.Current.CaptureModel.LastCapturedThumbnailPath.FileName;
             SendMessage("Navigation", new NotificationEventArgs("View"));
         }
 
