@@ -219,8 +219,9 @@ namespace xCapture.Core
             Bitmap bmp = new Bitmap(cropRect.Width, cropRect.Height);
 
             using (Graphics g = Graphics.FromImage(bmp))
+            using (Bitmap source = toCrop.Clone() as Bitmap)
             {
-                g.DrawImage(toCrop.Clone() as Bitmap, new Rectangle(0, 0, bmp.Width, bmp.Height), cropRect, GraphicsUnit.Pixel);
+                g.DrawImage(source, new Rectangle(0, 0, bmp.Width, bmp.Height), cropRect, GraphicsUnit.Pixel);
             }
 
             return bmp;

@@ -26,8 +26,8 @@ namespace xCapture.Core
         {
             object target = _targetReference.Target;
 
-            // Only invoke the callback while its target is still alive.
-            if (target != null)
+            // Only invoke the callback while its target is still alive; a static method has none.
+            if (target != null || _method.IsStatic)
             {
                 // The delegate is rebuilt on every raise from the stored method and the live
                 // target.

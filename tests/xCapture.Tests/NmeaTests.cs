@@ -33,6 +33,16 @@ namespace xCapture.Tests
         }
 
         [Fact]
+        public void KeepsTheFixOfAStationaryReceiverThatGivesNoCourse()
+        {
+            var nmea = new Nmea("$GPRMC,123519,A,4807.038,N,01131.000,E,000.0,,230394,003.1,W*48");
+
+            Assert.Equal(2, nmea.FixValid);
+            Assert.Equal(48.1173, nmea.Latitude, 4);
+            Assert.Equal(-1, nmea.Bearing);
+        }
+
+        [Fact]
         public void RejectsASentenceWithAWrongChecksum()
         {
             var nmea = new Nmea("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*48");

@@ -71,9 +71,14 @@ namespace xCapture.Tests
             new LocTextExtension("xCapturePro:Resources:GPS_Unavailable").ResolveLocalizedValue(out text);
             Assert.Equal("GPS nicht verfügbar", text);
 
+            var changed = new System.Collections.Generic.List<string>();
+            settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             settings.IsLanguageENUS = true;
             new LocTextExtension("xCapturePro:Resources:GPS_Unavailable").ResolveLocalizedValue(out text);
             Assert.Equal("GPS Unavailable", text);
+            // Deutsch's button is enabled again, and English's disabled.
+            Assert.Contains("IsNotLanguageDEDE", changed);
+            Assert.Contains("IsNotLanguageENUS", changed);
         }
     }
 }

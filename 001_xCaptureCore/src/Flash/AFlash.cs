@@ -291,6 +291,9 @@ namespace xCapture.Core.Flash
 
         public BobcatFlash()
         {
+            // The finalizer only runs once Cam_Init has succeeded, so a failed construction
+            // uninitializes nothing.
+            GC.SuppressFinalize(this);
             // A non-zero result means failure; the exception escapes the Instance getter.
             int retVal = Cam_Init();
 
@@ -299,12 +302,13 @@ namespace xCapture.Core.Flash
                 throw new Exception("Call to Win32 XUDLL.dll::Cam_Init() failed.  Hr = " + retVal.ToString());
             }
 
+            GC.ReRegisterForFinalize(this);
             this.CurrentStatus = this.FlashStatusAuto();
         }
 
         /// <summary>
-        /// Uninitializes when finalized; an exception thrown here on the finalizer thread ends the
-        /// process.
+        /// Uninitializes when finalized; a failure is logged, since a throw on the finalizer thread
+        /// would end the process.
         /// </summary>
         ~BobcatFlash() {
 
@@ -312,7 +316,7 @@ namespace xCapture.Core.Flash
 
             if (retVal != 0)
             {
-                throw new Exception("Call to Win32 XUDLL.dll::Cam_UnInit() failed.  Hr = " + retVal.ToString());
+                log.Error("Call to Win32 XUDLL.dll::Cam_UnInit() failed.  Hr = " + retVal.ToString());
             }
         }
 
@@ -532,6 +536,8 @@ namespace xCapture.Core.Flash
 
         public RVCLibFlash()
         {
+            // As with XUDLL, the finalizer only runs once the library has initialized.
+            GC.SuppressFinalize(this);
             int retVal = RvcLib_Initialize();
 
             if (retVal != 0)
@@ -539,10 +545,11 @@ namespace xCapture.Core.Flash
                 throw new Exception("Call to RvcLib_Initialize() failed.  Hr = " + retVal.ToString());
             }
 
+            GC.ReRegisterForFinalize(this);
             this.CurrentStatus = this.FlashStatusAuto();
         }
         /// <summary>
-        /// As with XUDLL, a throw during finalization ends the process.
+        /// As with XUDLL, a failure is logged rather than thrown on the finalizer thread.
         /// </summary>
         ~RVCLibFlash()
         {
@@ -551,7 +558,7 @@ namespace xCapture.Core.Flash
 
             if (retVal != 0)
             {
-                throw new Exception("Call to RvcLib_UnInitialize() failed.  Hr = " + retVal.ToString());
+                log.Error("Call to RvcLib_UnInitialize() failed.  Hr = " + retVal.ToString());
             }
         }
 

@@ -37,25 +37,29 @@ namespace xCapture.Core.Flash
         /// </summary>
         public SuperBobcatFlash()
         {
+            // Without an initialised driver there is nothing for the finalizer to release.
+            GC.SuppressFinalize(this);
             int hr = SuperBobcatFlash.Cam_Init();
             if (hr != 0)
             {
                 throw new Exception("Call to Win32 XUDLL2.dll::Cam_Init() failed.  Hr = " + hr.ToString());
             }
 
+            GC.ReRegisterForFinalize(this);
             // The mode starts as Auto without anything being sent to the device.
             this.CurrentStatus = this.FlashStatusAuto();
         }
 
         /// <summary>
-        /// Releases the driver that the constructor initialised, once the object is collected.
+        /// Releases the driver that the constructor initialised, once the object is collected. A
+        /// failure is logged, since a throw on the finalizer thread would end the process.
         /// </summary>
         ~SuperBobcatFlash()
         {
             int hr = SuperBobcatFlash.Cam_UnInit();
             if (hr != 0)
             {
-                throw new Exception("Call to Win32 XUDLL2.dll::Cam_UnInit() failed.  Hr = " + hr.ToString());
+                log.Error("Call to Win32 XUDLL2.dll::Cam_UnInit() failed.  Hr = " + hr.ToString());
             }
         }
 

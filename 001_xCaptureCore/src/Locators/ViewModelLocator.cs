@@ -142,11 +142,15 @@ namespace xCapture.Core.Locators
         {
             get
             {
-                // Resolves a new settings agent on each read instead of the cached field; the file
-                // agent gets the field, which may still be null.
-                var settingServiceAgent1 = Container.Resolve<ISettingsServiceAgent>();
+                if (settingServiceAgent == null)
+                {
+                    settingServiceAgent = Container.Resolve<ISettingsServiceAgent>();
+                }
 
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
+                // The view model and its file agent share the one cached settings agent.
+                var settingServiceAgent1 = settingServiceAgent;
+
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
 
                 return new SettingsViewModel(settingServiceAgent1, fileServiceAgent);
             }

@@ -66,13 +66,7 @@ namespace xCapture.Core.Models {
 
         public BitmapImage LastCapturedThumb
         {
-            get
-            {
-                // The getter discards any stored thumbnail and always returns null, so a value set
-                // here is announced but never read back.
-                if (lastCapturedThumb != null) { lastCapturedThumb = null;}
-                return lastCapturedThumb;
-            }
+            get { return lastCapturedThumb; }
             set
             {
                 lastCapturedThumb = value;
@@ -111,8 +105,7 @@ namespace xCapture.Core.Models {
         }
 
         /// <summary>
-        /// Read-only and derived, so it raises no change notification of its own; bindings refresh
-        /// only when something else notifies.
+        /// Read-only and derived; IsCapturing raises its change notification.
         /// </summary>
         public bool SwapEnabled
         {
@@ -128,8 +121,7 @@ namespace xCapture.Core.Models {
         }
 
         /// <summary>
-        /// Always the inverse of IsCapturing, but setting IsCapturing notifies only that name, not
-        /// this one.
+        /// Always the inverse of IsCapturing, which notifies this name too.
         /// </summary>
         public bool IsNotCapturing
         {
@@ -143,6 +135,9 @@ namespace xCapture.Core.Models {
             {
                 isCapturing = value;
                 NotifyPropertyChanged(m => m.IsCapturing);
+                NotifyPropertyChanged(m => m.IsNotCapturing);
+                NotifyPropertyChanged(m => m.SwapEnabled);
+                NotifyPropertyChanged(m => m.EnableSampleGrabbing);
             }
         }
 

@@ -549,16 +549,19 @@ namespace xCapture.Core.Services
                         {
                             // The decode window is the centre half of the frame in each dimension:
                             // for a 640x480 frame the rectangle is (160,120,320,240). Width/4 and
-                            // Height/4 are integer divisions, so odd sizes round down.
+                            // Height/4 are integer divisions, so odd sizes round down. One copy of
+                            // the frame is taken and released once it is cropped.
+                            var frame = currentBitmapForDecoding.Clone() as Bitmap;
                             var croppedBitmap =
-                                (currentBitmapForDecoding.Clone() as Bitmap).Clone(
+                                frame.Clone(
                                     new Rectangle(
-                                        Convert.ToInt32((currentBitmapForDecoding.Clone() as Bitmap).Width/4),
-                                        Convert.ToInt32((currentBitmapForDecoding.Clone() as Bitmap).Height/4),
-                                        Convert.ToInt32((currentBitmapForDecoding.Clone() as Bitmap).Width/2),
+                                        Convert.ToInt32(frame.Width/4),
+                                        Convert.ToInt32(frame.Height/4),
+                                        Convert.ToInt32(frame.Width/2),
                                         Convert.ToInt32(
-                                            (currentBitmapForDecoding.Clone() as Bitmap).Height/2)),
+                                            frame.Height/2)),
                                     PixelFormat.Undefined);
+                            frame.Dispose();
                             // The crop is flipped before decoding; the barcode loop applies the
                             // same flip in landscape, so a change here should be made in both
                             // loops.
@@ -625,6 +628,8 @@ namespace xCapture.Core.Services
                         try
                         {
                             Bitmap croppedBitmap;
+                            // One copy of the frame is taken and released once it is cropped.
+                            Bitmap frame = currentBitmapForDecoding.Clone() as Bitmap;
 
                             // In landscape the window keeps the full width and the middle half of
                             // the height: a 640x480 frame gives (0,120,640,240). In portrait it
@@ -633,28 +638,29 @@ namespace xCapture.Core.Services
                             if (Utilities.CurrentScreenOrientation == ScreenOrientation.Landscape)
                             {
                                 croppedBitmap =
-                                    (currentBitmapForDecoding.Clone() as Bitmap).Clone(
+                                    frame.Clone(
                                       new Rectangle(
                                         0,
-                                        Convert.ToInt32((currentBitmapForDecoding.Clone() as Bitmap).Height / 4),
-                                        (currentBitmapForDecoding.Clone() as Bitmap).Width,
+                                        Convert.ToInt32(frame.Height / 4),
+                                        frame.Width,
                                         Convert.ToInt32(
-                                          (currentBitmapForDecoding.Clone() as Bitmap).Height / 2)),
+                                          frame.Height / 2)),
                                       PixelFormat.Undefined);
                                 croppedBitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                             }
                             else
                             {
                               croppedBitmap =
-                                (currentBitmapForDecoding.Clone() as Bitmap).Clone(
+                                frame.Clone(
                                   new Rectangle(
-                                    Convert.ToInt32((currentBitmapForDecoding.Clone() as Bitmap).Width / 4),
+                                    Convert.ToInt32(frame.Width / 4),
                                     0,
-                                    Convert.ToInt32((currentBitmapForDecoding.Clone() as Bitmap).Width / 2),
-                                    (currentBitmapForDecoding.Clone() as Bitmap).Height),
+                                    Convert.ToInt32(frame.Width / 2),
+                                    frame.Height),
                                   PixelFormat.Undefined);
                               croppedBitmap.RotateFlip(RotateFlipType.Rotate270FlipX);
                             }
+                            frame.Dispose();
 
                             // Formats are read from the shared view model's settings on every
                             // pass, so a change of code type takes effect on the next frame

@@ -312,15 +312,15 @@ namespace xCapture.Core.Services
         /// </returns>
         private string GenerateVideoTempThumbNail(FileInfo file, string path, int size)
         {
-            // The returned name keeps the video's extension, while the copied placeholder is saved
-            // under the jpg name.
-            var fileFullName = path + @"\" + file.Name;
+            // The placeholder is saved, and its path returned, under the jpg name that
+            // GetGalleryList looks for.
+            var fileFullName = path + @"\" + Path.ChangeExtension(file.Name, "jpg");
 
             // copy something to the thumbnail directory just to act as a placeholder
             File.Copy(
                 Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)
                 + @"\Images\genericVideo.jpg", 
-                Path.ChangeExtension(fileFullName, "jpg"), 
+                fileFullName, 
                 true);
 
             return fileFullName;
@@ -343,6 +343,9 @@ namespace xCapture.Core.Services
                 var fileFullName = path + @"\" + file.Name;
                 // Saved under the source name and extension, not forced to jpg.
                 myThumbnail.Save(fileFullName);
+                // Both bitmaps are released now, so the source file is not left locked.
+                myThumbnail.Dispose();
+                image.Dispose();
                 return fileFullName;
             }
             catch(Exception e)
@@ -642,8 +645,8 @@ namespace xCapture.Core.Services
 
                     //// Generate font and write the string to the image
                     Font f = new Font("Tahoma", timeFontSize);
-                    // Fonts, brush and graphics are not disposed here.
                     graph.DrawString(timeTagValue, f, b, new PointF(5, picHeight));
+                    f.Dispose();
                 }
 
                 //If GPS tag is visible on the image
@@ -662,6 +665,7 @@ namespace xCapture.Core.Services
                         //// Generate font and write the string to the image
                         Font f = new Font("Tahoma", gpsFontSize);
                         graph.DrawString(latLonTagValue, f, b, new PointF(5, gpsY));
+                        f.Dispose();
                     }
                     else
                     {
@@ -672,11 +676,17 @@ namespace xCapture.Core.Services
                         //// Generate font and write the string to the image
                         Font f = new Font("Tahoma", gpsFontSize);
                         graph.DrawString(latLonTagValue, f, b, new PointF(5, gpsY));
+                        f.Dispose();
                     }
                 }
  
                 //// save image back out
                 pic.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+                // The GDI objects are released once the image is written, not left to collection.
+                b.Dispose();
+                graph.Dispose();
+                pic.Dispose();
+                ms.Dispose();
             }
             catch(Exception e) {
                 log.Error(e);

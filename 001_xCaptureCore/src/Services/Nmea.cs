@@ -74,7 +74,8 @@ namespace xCapture.Core.Services
                     if (string.Compare(Values[2], "A", System.StringComparison.Ordinal) == 0) FixValid = 2;
                     else FixValid = 0;
                     Time = Values[1];
-                    Bearing = ParseString(Values[8]);
+                    // A stationary receiver leaves the course empty, which keeps the unknown -1.
+                    Bearing = Values[8].Length > 0 ? ParseString(Values[8]) : -1;
                     return;
                 }
             }

@@ -90,6 +90,8 @@ namespace xCapture.Core.Services
                             args.Graphics.DrawImage(imageToPrint, m1Margin);
                         };
                         pd.Print();
+                        // Print has drawn the page by now, so the file is released at once.
+                        imageToPrint.Dispose();
                     }
                 }
             }

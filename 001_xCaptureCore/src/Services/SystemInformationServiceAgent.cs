@@ -93,7 +93,8 @@ namespace xCapture.Core.Services
                 // Only an exact match of the whole model name against a configured entry counts
                 // here.
                 var hasFlash = String.Empty;
-                var models = ConfigurationManager.AppSettings["ModelsWithFlash"].Split(new char[] { ',' }).ToList();
+                // A missing setting reads as an empty list.
+                var models = (ConfigurationManager.AppSettings["ModelsWithFlash"] ?? String.Empty).Split(new char[] { ',' }).ToList();
                 hasFlash = models.Where(m => m == GetSystemModelName()).FirstOrDefault();
 
                 if (hasFlash != null)

@@ -78,23 +78,32 @@ namespace xCapture.Core.ViewModels
         public AnnotateViewModel(Edit initialModel, IFileServiceAgent fileServiceAgent)
         {
             // Any failure here is logged and swallowed. The steps after the failing one do not
-            // run, so a file that cannot be opened leaves URContext, the commands and the drawing
-            // attributes unset.
+            // run; a file that cannot be opened, such as a video, is caught on its own below.
             try
             {
                 this.fileServiceAgent = fileServiceAgent;
                 this.Model = initialModel;
 
-                using (FileStream fs = new FileStream(this.Model.SelectedFilePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read))
+                try
                 {
-                    // Only the pixel height is needed, so the frame is created lazily and read
-                    // inside the using block, while the stream is still open.
-                    BitmapFrame img = BitmapFrame.Create(fs, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
-                    this.ImageHeight = Convert.ToInt32(img.Height);
-                    // Scales ink to the picture: a 960-pixel-tall image gives 960 / 240 = 4. This
-                    // must be set before inkDim is assigned below, because inkDim multiplies by
-                    // it.
-                    this.dimFactor = img.Height / 240d;
+                    using (FileStream fs = new FileStream(this.Model.SelectedFilePath, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        // Only the pixel height is needed, so the frame is created lazily and read
+                        // inside the using block, while the stream is still open.
+                        BitmapFrame img = BitmapFrame.Create(fs, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                        this.ImageHeight = Convert.ToInt32(img.Height);
+                        // Scales ink to the picture: a 960-pixel-tall image gives 960 / 240 = 4.
+                        // This must be set before inkDim is assigned below, because inkDim
+                        // multiplies by it.
+                        this.dimFactor = img.Height / 240d;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // The ink is left unscaled, so the undo context, commands and drawing
+                    // attributes below are still set up.
+                    log.Error(ex);
+                    this.dimFactor = 1d;
                 }
 
                 this.drawingAttributes = new DrawingAttributes();
@@ -119,9 +128,9 @@ namespace xCapture.Core.ViewModels
                 //"whole stroke" plus a little to capture multi-stroke(pen) changes
                 urStrokes.BatchingTimeout = 150;
 
-                // SystemEvents is static and keeps a reference to this handler's target until it
-                // is removed.
-                Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+                // SystemEvents is static, so the handler is held weakly and does not keep this view
+                // model alive.
+                Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new WeakEventHandler<EventArgs>(SystemEvents_DisplaySettingsChanged).Handler;
             }
             catch (Exception ex)
             {

@@ -60,6 +60,7 @@ namespace xCapture.Core.ViewModels
         private string elapsedTime = "00:00:00";
         private string buttonCaptureImage = null;
         private VideoCaptureElement videoElement = null;
+        private EventHandler<VideoSampleArgs> videoSampleHandler = null;
         private bool hasSavedVideoThumbnail = false;
         private MediaItem videoCapturedMedia = null;
         private IList<string> codesCaptured = new List<string>();
@@ -286,10 +287,10 @@ namespace xCapture.Core.ViewModels
                 videoElement.Compression = MainPageViewModel.Current.SettingModel.VideoCompression.ToString();
                 videoElement.EndInit();
 
-                // Each init adds another sample handler. StopVideoElement removes a direct
-                // delegate, which does not match this weak wrapper, so the removal may not detach
-                // it.
-                videoElement.NewVideoSample += new System.EventHandler<VideoSampleArgs>(new WeakEventHandler<VideoSampleArgs>(CaptureNewVideoSample).Handler);
+                // Each init adds a sample handler. It is kept so that StopVideoElement removes this
+                // same weak wrapper.
+                videoSampleHandler = new System.EventHandler<VideoSampleArgs>(new WeakEventHandler<VideoSampleArgs>(CaptureNewVideoSample).Handler);
+                videoElement.NewVideoSample += videoSampleHandler;
             }
             catch (Exception ex)
             {
@@ -308,7 +309,7 @@ namespace xCapture.Core.ViewModels
                     videoElement.Stop();
                 }
 
-                videoElement.NewVideoSample -= CaptureNewVideoSample;
+                videoElement.NewVideoSample -= videoSampleHandler;
                 videoElement.Close();
             }
             catch (Exception ex)

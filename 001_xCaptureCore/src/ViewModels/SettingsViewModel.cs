@@ -607,7 +607,8 @@ namespace xCapture.Core.ViewModels
                 }
                 return this.isLanguageENUS;
             }
-            // True selects en-US, and false leaves Language unchanged.
+            // True selects en-US, and false leaves Language unchanged. The inverse properties are
+            // refreshed as for the other languages.
             set
             {
                 this.isLanguageENUS = value;
@@ -616,6 +617,7 @@ namespace xCapture.Core.ViewModels
                     Language = "en-US";
                 }
                 NotifyPropertyChanged(m => this.IsLanguageENUS);
+                updateIsNotLanguageProperties();
             }
         }
 
