@@ -25,8 +25,8 @@ namespace xCapture.Wpf
             bool isDouble = false;
             // A tap counts as a double when it comes within 0.7 s of the last tap and lies under
             // 40 units from it. For example, taps 30,30 apart are 42.4 units apart, so they are
-            // not a double.
-            if (stopWatch.Elapsed < TimeSpan.FromSeconds(maxTimeElapsed))
+            // not a double. The very first tap has no last tap to compare with.
+            if (stopWatch.IsRunning && stopWatch.Elapsed < TimeSpan.FromSeconds(maxTimeElapsed))
             {
                 double dx = newTap.X - lastTap.X;
                 double dy = newTap.Y - lastTap.Y;

@@ -18,10 +18,11 @@ namespace xCapture.Wpf
         {
             IAsyncResult result = null;
             // This callback runs on a pool thread, so closing is sent back to the UI thread.
-            // EndInvoke rethrows any exception from AppInitialize.
+            // EndInvoke rethrows any exception from AppInitialize. It takes the callback's own
+            // result, since the callback may run before BeginInvoke has returned.
             AsyncCallback initCompleted = ar =>
             {
-                App.Current.ApplicationInitialize.EndInvoke(result);
+                App.Current.ApplicationInitialize.EndInvoke(ar);
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Invoker(Close));
             };
             result = App.Current.ApplicationInitialize.BeginInvoke(this, initCompleted, null);

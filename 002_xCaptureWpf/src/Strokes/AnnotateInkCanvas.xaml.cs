@@ -79,8 +79,9 @@ namespace xCapture.Wpf.Strokes
                             Strokes.Remove(ts);
                             
                             // Strokes was changed inside the foreach, so the loop must be left
-                            // here; carrying on enumerating would throw.
-                            return;
+                            // here; carrying on enumerating would throw. The next selected
+                            // element starts a fresh pass over Strokes.
+                            break;
                         }
                     
                     
@@ -383,7 +384,8 @@ namespace xCapture.Wpf.Strokes
         {
             base.OnStrokeErased(e);
             //check for 'orphaned' AnnotateControls with no corresponding stroke data, need to delete
-            for (int i = 0; i < Children.Count; i++)
+            // Walks backwards, so a removal does not skip the child after it.
+            for (int i = Children.Count - 1; i >= 0; i--)
             {
                 if (Children[i] is AnnotateControl)
                 {
@@ -442,7 +444,8 @@ namespace xCapture.Wpf.Strokes
         {
 
             log.Debug("Removing last shape.  children count: "+ Children.Count);
-            for (int i = 0; i < Children.Count; i++)
+            // Walks backwards, so a removal does not skip the child after it.
+            for (int i = Children.Count - 1; i >= 0; i--)
             {
                 if (!(Children[i] is AnnotateControl))
                     Children.RemoveAt(i);

@@ -76,13 +76,11 @@ namespace xCapture.Wpf.Views.Animations
 		}
 
 		/// <summary>
-		/// Builds the TimeSpan by parsing text rather than calling TimeSpan.FromSeconds.
+		/// Converts seconds, fractions and a minute or more included, to a TimeSpan.
 		/// </summary>
 		private static TimeSpan ConvertDoubleToTimeSpan(Double timeSpanDouble)
 		{
-			// For example, 2 is formatted as "00:00:2.00", which parses to 2 seconds.
-			var timeSpanString = String.Format("00:00:{0}.00", timeSpanDouble);
-			return TimeSpan.Parse(timeSpanString);
+			return TimeSpan.FromSeconds(timeSpanDouble);
 		}
 	}
 }
