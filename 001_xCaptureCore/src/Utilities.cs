@@ -206,7 +206,10 @@ namespace xCapture.Core
 
             var newImage = new Bitmap(newWidth, newHeight);
 
-            Graphics.FromImage(newImage).DrawImage(image, 0, 0, newWidth, newHeight);
+            using (Graphics g = Graphics.FromImage(newImage))
+            {
+                g.DrawImage(image, 0, 0, newWidth, newHeight);
+            }
 
             return newImage;
         }

@@ -10,7 +10,7 @@ namespace xCapture.Core.Flash
     /// </summary>
     public class SuperBobcatFlash : AFlash
     {
-        protected static ILog log = LogManager.GetLogger(typeof(BobcatFlash));
+        protected static ILog log = LogManager.GetLogger(typeof(SuperBobcatFlash));
         /// <summary>
         /// Holds one of the FlashStatusOn/Off/Auto values. It changes only after a driver call
         /// succeeds or when setStateOnly is true.

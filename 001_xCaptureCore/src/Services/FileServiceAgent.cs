@@ -389,6 +389,10 @@ namespace xCapture.Core.Services
 
             // save thumbnail out to disk
             editedImage.Save(fileFullName, System.Drawing.Imaging.ImageFormat.Jpeg);
+            thumbnailGraphics.Dispose();
+            editedImage.Dispose();
+            overlay.Dispose();
+            myThumbnail.Dispose();
             return fileFullName;
         }
 
@@ -762,7 +766,7 @@ namespace xCapture.Core.Services
                 throw new NullReferenceException("Gallery Map Template doesn't exist.");
             }
 
-            return new StreamReader(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + @"\Map\GalleryMapTemplate.html").ReadToEnd();
+            return File.ReadAllText(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + @"\Map\GalleryMapTemplate.html");
         }
 
         /// <summary>

@@ -76,15 +76,16 @@ namespace xCapture.Core.Services
                 var latstring = string.Empty;
                 var lonstring = string.Empty;
 
+                // An image without both hemisphere Ref tags is skipped like one without a location.
                 if (!Utilities.IsVideoFile(m.FileName) && img.Properties.Keys.Contains(ExifTag.GPSLongitude)
                     && img.Properties.Keys.Contains(ExifTag.GPSLatitude)
+                    && img.Properties.Keys.Contains(ExifTag.GPSLongitudeRef)
+                    && img.Properties.Keys.Contains(ExifTag.GPSLatitudeRef)
                     && img.Properties[ExifTag.GPSLongitude].Value != null)
                 {
                     // get exif info
                     var degreeLonValue = img.Properties[ExifTag.GPSLongitude].Value as MathEx.UFraction32[];
 
-                    // Reads the Ref tag without checking it exists, so a missing GPSLongitudeRef
-                    // throws out of the whole map build.
                     var ewValue = img.Properties[ExifTag.GPSLongitudeRef].Value.ToString();
 
                     if (degreeLonValue == null || degreeLonValue.Length == 0)
@@ -158,8 +159,8 @@ namespace xCapture.Core.Services
                             continue;
                         }
 
-                        // Latitude is checked against the same -180 to 180 range as longitude.
-                        if (!(latresult > 180) && !(latresult < -180))
+                        // Latitude must lie in -90 to 90 inclusive.
+                        if (!(latresult > 90) && !(latresult < -90))
                         {
                             // generate marker string for google maps
                             var jsfilename = m.FileName.Replace(@"\", @"\\");

@@ -53,10 +53,12 @@ namespace xCapture.Core.Services
         /// </summary>
         private string GetSystemModelName()
         {
-            ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystemProduct");
-            foreach (ManagementObject wmi in query.Get())
+            using (ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystemProduct"))
             {
-                return wmi["Name"].ToString();
+                foreach (ManagementObject wmi in query.Get())
+                {
+                    return wmi["Name"].ToString();
+                }
             }
             return String.Empty;
         }

@@ -581,8 +581,9 @@ namespace xCapture.Core.ViewModels
                     List<Process> safeProcs = new List<Process>();
                     // Reading Handle throws Win32Exception for processes this user may not open.
                     // Those processes are left out, so only accessible processes can become the
-                    // paste target.
-                    Process.GetProcesses().ToList().ForEach(x =>
+                    // paste target. All of them are released once the paste is done.
+                    Process[] processes = Process.GetProcesses();
+                    processes.ToList().ForEach(x =>
                     {
                         try
                         {
@@ -634,6 +635,11 @@ namespace xCapture.Core.ViewModels
                     else
                     {
                         log.Error("last process not found!");
+                    }
+
+                    foreach (Process process in processes)
+                    {
+                        process.Dispose();
                     }
                 }
                 else
@@ -1251,9 +1257,14 @@ namespace xCapture.Core.ViewModels
                             // Example: (1920 - 1280) / 2 = 320 pixels dropped on each side.
                             int cropLeft = (newImage.Width - croppedWidth) / 2;
                             int cropTop = (newImage.Height - croppedHeight) / 2;
+                            // Each replaced bitmap is released as soon as the next one is made.
+                            Bitmap replaced = newImage;
                             newImage = newImage.Clone(new System.Drawing.Rectangle(cropLeft, cropTop, croppedWidth, croppedHeight), System.Drawing.Imaging.PixelFormat.Undefined);
+                            replaced.Dispose();
                             System.Drawing.Size captureSize = MainPageViewModel.Current.SelectedCamera.CaptureImageSize(MainPageViewModel.Current.SettingModel.ImageQuality);
+                            replaced = newImage;
                             newImage = Utilities.ScaleImage(newImage, captureSize.Width, captureSize.Height);
+                            replaced.Dispose();
                         }
 
                         // The bitmap is written to disk first, because the EXIF location, the text
@@ -1332,6 +1343,7 @@ namespace xCapture.Core.ViewModels
 
                             //ask for the created thumbnail to be returned 
                             videoCapturedMedia = _fileServiceAgent.CreateVideoThumbNailForGallery(newImage, videoCapturedMedia.FileName);
+                            newImage.Dispose();
 
                             _serviceAgent.SaveLastPhotoTaken(Model, videoCapturedMedia);
                         });

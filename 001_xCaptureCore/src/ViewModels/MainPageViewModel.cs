@@ -32,7 +32,7 @@ namespace xCapture.Core.ViewModels
     /// </summary>
     public class MainPageViewModel : ViewModelBase<MainPageViewModel>
     {
-        private static readonly ILog log = LogManager.GetLogger(typeof(GalleryViewModel));
+        private static readonly ILog log = LogManager.GetLogger(typeof(MainPageViewModel));
         private static MainPageViewModel instance = null;
 
         [DllImport("Kernel32", EntryPoint = "AllocConsole")]
@@ -386,14 +386,14 @@ namespace xCapture.Core.ViewModels
                     }
                 }
 
-                // Runs only if the steps above succeed. On an exception it is skipped and the
-                // error is only logged.
-                Application.Current.Shutdown();
             }
             catch (Exception ex)
             {
                 log.Error(ex);
             }
+
+            // The program exits even when a step above failed; that error is only logged.
+            Application.Current.Shutdown();
         }
 
         private void OnMinimize(object sender, NotificationEventArgs e)

@@ -67,7 +67,8 @@ namespace xCapture.Core.ViewModels
 
                 // The handler only raises a change notification. The SizeScalingFactor getter then
                 // recomputes the factor from the current orientation when bindings read it again.
-                SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+                // It is held weakly, so the static event does not keep this view model alive.
+                SystemEvents.DisplaySettingsChanged += new WeakEventHandler<EventArgs>(SystemEvents_DisplaySettingsChanged).Handler;
             }
             catch (Exception e)
             {
