@@ -16,7 +16,6 @@ namespace xCapture.Wpf
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            IAsyncResult result = null;
             // This callback runs on a pool thread, so closing is sent back to the UI thread.
             // EndInvoke rethrows any exception from AppInitialize. It takes the callback's own
             // result, since the callback may run before BeginInvoke has returned.
@@ -25,7 +24,7 @@ namespace xCapture.Wpf
                 App.Current.ApplicationInitialize.EndInvoke(ar);
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Invoker(Close));
             };
-            result = App.Current.ApplicationInitialize.BeginInvoke(this, initCompleted, null);
+            App.Current.ApplicationInitialize.BeginInvoke(this, initCompleted, null);
         }
 
         public void SetProgress(string progress)
