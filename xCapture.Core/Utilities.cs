@@ -57,7 +57,7 @@ namespace xCapture.Core
             int iMinutes = iTemp / 60;
             int iSeconds = iTemp % 60;
 
-            return new float[] { (float)iDegrees, (float)iMinutes, (float)iSeconds };
+            return new float[] { iDegrees, iMinutes, iSeconds };
         }
 
         public static double ConvertDegreeAngleToDouble(double degrees, double minutes, double seconds)

@@ -41,8 +41,6 @@ namespace xCapture.Core.Locators
         {
             get
             {
-                var foo = MainPageViewModel.Current;
-
                 // Settings are loaded only once, when the shared model has none; later reads reuse
                 // them.
                 if (MainPageViewModel.Current.SettingModel == null)
@@ -124,13 +122,11 @@ namespace xCapture.Core.Locators
 
                 // Every agent below shares this one settings agent so all of them see the same
                 // settings.
-                var settingServiceAgent1 = settingServiceAgent;
-
-                var canCaptureServiceAgent = new CaptureServiceAgent(settingServiceAgent1);
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
+                var canCaptureServiceAgent = new CaptureServiceAgent(settingServiceAgent);
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
                 var geoServiceAgent = new GeoServiceAgent();
 
-                return new CaptureViewModel(canCaptureServiceAgent, fileServiceAgent, geoServiceAgent, settingServiceAgent1);
+                return new CaptureViewModel(canCaptureServiceAgent, fileServiceAgent, geoServiceAgent, settingServiceAgent);
             }
         }
 
@@ -148,11 +144,9 @@ namespace xCapture.Core.Locators
                 }
 
                 // The view model and its file agent share the one cached settings agent.
-                var settingServiceAgent1 = settingServiceAgent;
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
 
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
-
-                return new SettingsViewModel(settingServiceAgent1, fileServiceAgent);
+                return new SettingsViewModel(settingServiceAgent, fileServiceAgent);
             }
         }
 
@@ -169,9 +163,7 @@ namespace xCapture.Core.Locators
                     settingServiceAgent = Container.Resolve<ISettingsServiceAgent>();
                 }
 
-                var settingServiceAgent1 = settingServiceAgent;
-
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
                 // Passes the shared EditModel so annotating works on the same edit as other views.
                 return new AnnotateViewModel(MainPageViewModel.EditModel, fileServiceAgent);
             }
@@ -204,9 +196,7 @@ namespace xCapture.Core.Locators
                     settingServiceAgent = Container.Resolve<ISettingsServiceAgent>();
                 }
 
-                var settingServiceAgent1 = settingServiceAgent;
-
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
                 var mappingServiceAgent = new MappingServiceAgent(fileServiceAgent);
 
                 return new GalleryViewModel(fileServiceAgent, mappingServiceAgent);
@@ -226,9 +216,7 @@ namespace xCapture.Core.Locators
                     settingServiceAgent = Container.Resolve<ISettingsServiceAgent>();
                 }
 
-                var settingServiceAgent1 = settingServiceAgent;
-
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
                 return new ViewViewModel(MainPageViewModel.EditModel, fileServiceAgent);
             }
         }
@@ -250,9 +238,7 @@ namespace xCapture.Core.Locators
                     settingServiceAgent = Container.Resolve<ISettingsServiceAgent>();
                 }
 
-                var settingServiceAgent1 = settingServiceAgent;
-
-                var fileServiceAgent = new FileServiceAgent(settingServiceAgent1);
+                var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
 
                 edit.SelectedFilePath = MainPageViewModel.CaptureModel.LastCapturedThumbnailPath.FileName;
 

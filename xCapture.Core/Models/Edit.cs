@@ -86,8 +86,7 @@ namespace xCapture.Core.Models {
 
             var target = new RenderTargetBitmap(width, height, dpi, dpi, PixelFormats.Default);
             target.Render(dVisual);
-            var result = BitmapFrame.Create(target);
-            return result;
+            return BitmapFrame.Create(target);
         }
         #endregion
 

@@ -499,9 +499,7 @@ namespace xCapture.Core.Services
         public Models.MediaItem CreateVideoThumbNailForGallery(Bitmap image, string file)
         {
             var thumbnailPath = this.settingModel.PreviewPath.FullName;
-            var filePath = string.Empty;
-
-            filePath = this.GenerateVideoThumbNail(image, new FileInfo(file), thumbnailPath, 250);
+            var filePath = this.GenerateVideoThumbNail(image, new FileInfo(file), thumbnailPath, 250);
 
             return new Models.MediaItem()
             {

@@ -79,13 +79,13 @@ namespace xCapture.Core.Services
                             // Fits the image inside the margins while keeping its aspect ratio: a
                             // 400x300 image in 800x1000 margins is wider, so the height becomes
                             // 300/400*800 = 600.
-                            if ((double)imageToPrint.Width / (double)imageToPrint.Height > (double)m1Margin.Width / (double)m1Margin.Height) // image is wider
+                            if ((double)imageToPrint.Width / imageToPrint.Height > (double)m1Margin.Width / m1Margin.Height) // image is wider
                             {
-                                m1Margin.Height = (int)((double)imageToPrint.Height / (double)imageToPrint.Width * m1Margin.Width);
+                                m1Margin.Height = (int)((double)imageToPrint.Height / imageToPrint.Width * m1Margin.Width);
                             }
                             else
                             {
-                                m1Margin.Width = (int)((double)imageToPrint.Width / (double)imageToPrint.Height * m1Margin.Height);
+                                m1Margin.Width = (int)((double)imageToPrint.Width / imageToPrint.Height * m1Margin.Height);
                             }
                             args.Graphics.DrawImage(imageToPrint, m1Margin);
                         };

@@ -1216,7 +1216,7 @@ namespace xCapture.Core.ViewModels
                         if (newImageHeight > 240)
                         {
                             //scale x pos
-                            textXPosition = Convert.ToInt32(Math.Floor(pixelScaleFactor * (double)textXPosition));
+                            textXPosition = Convert.ToInt32(Math.Floor(pixelScaleFactor * textXPosition));
                         }
                         else
                         {

@@ -63,8 +63,6 @@ namespace xCapture.Wpf.Strokes
                 throw new System.ArgumentNullException("StylusPoints");
             }
 
-            StylusPoint returnPoint = new StylusPoint(double.MaxValue, double.MaxValue);
-
             StylusPoint thisPoint;
 
             if (StylusPoints.Count > 2)
