@@ -170,10 +170,10 @@ namespace xCapture.Core.Flash
             {
                 // Vendor and product ids are read at fixed offsets of the device path, so a path
                 // of a different layout yields wrong ids or throws, which is caught and logged.
-                var vidV = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(24, 4);
+                var vid = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(24, 4);
                 var pid = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(33, 4);
 
-                IntPtr _hdev = GetDeviceHandle(vidV, pid);
+                IntPtr _hdev = GetDeviceHandle(vid, pid);
                 // Without a handle the recorded state is left unchanged.
                 if (_hdev != IntPtr.Zero)
                 {
@@ -202,10 +202,10 @@ namespace xCapture.Core.Flash
         {
             try
             {
-                var vidV = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(24, 4);
+                var vid = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(24, 4);
                 var pid = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(33, 4);
 
-                IntPtr _hdev = GetDeviceHandle(vidV, pid);
+                IntPtr _hdev = GetDeviceHandle(vid, pid);
                 if (_hdev != IntPtr.Zero)
                 {
                     if (!setStateOnly)
@@ -229,10 +229,10 @@ namespace xCapture.Core.Flash
         {
             try
             {
-                var vidV = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(24, 4);
+                var vid = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(24, 4);
                 var pid = MainPageViewModel.Current.SelectedCamera.Device.DevicePath.Substring(33, 4);
 
-                IntPtr _hdev = GetDeviceHandle(vidV, pid);
+                IntPtr _hdev = GetDeviceHandle(vid, pid);
                 if (_hdev != IntPtr.Zero)
                 {
                     if(!setStateOnly)

@@ -122,11 +122,11 @@ namespace xCapture.Core.Locators
 
                 // Every agent below shares this one settings agent so all of them see the same
                 // settings.
-                var canCaptureServiceAgent = new CaptureServiceAgent(settingServiceAgent);
+                var captureServiceAgent = new CaptureServiceAgent(settingServiceAgent);
                 var fileServiceAgent = new FileServiceAgent(settingServiceAgent);
                 var geoServiceAgent = new GeoServiceAgent();
 
-                return new CaptureViewModel(canCaptureServiceAgent, fileServiceAgent, geoServiceAgent, settingServiceAgent);
+                return new CaptureViewModel(captureServiceAgent, fileServiceAgent, geoServiceAgent, settingServiceAgent);
             }
         }
 

@@ -109,8 +109,8 @@ namespace xCapture.Core.Models
                 string setting = this.GetConfigSetting("HasStillPin");
                 if (String.IsNullOrEmpty(setting))
                     return true;
-                bool leanMeanBool = false;
-                if (Boolean.TryParse(setting, out leanMeanBool)) return leanMeanBool;
+                bool parsedSetting = false;
+                if (Boolean.TryParse(setting, out parsedSetting)) return parsedSetting;
                 return true;
             }
         }
@@ -122,8 +122,8 @@ namespace xCapture.Core.Models
                 string setting = this.GetConfigSetting("IsFrontCam");
                 if (String.IsNullOrEmpty(setting))
                     return false;
-                bool leanMeanBool = false;
-                if (Boolean.TryParse(setting, out leanMeanBool)) return leanMeanBool;
+                bool parsedSetting = false;
+                if (Boolean.TryParse(setting, out parsedSetting)) return parsedSetting;
                 return false;
             }
         }
@@ -135,8 +135,8 @@ namespace xCapture.Core.Models
                 string setting = this.GetConfigSetting("HasFlash");
                 if (String.IsNullOrEmpty(setting))
                     return false;
-                bool leanMeanBool = false;
-                if (Boolean.TryParse(setting, out leanMeanBool)) return leanMeanBool;
+                bool parsedSetting = false;
+                if (Boolean.TryParse(setting, out parsedSetting)) return parsedSetting;
                 return false;
             }
         }

@@ -72,22 +72,22 @@ namespace xCapture.Core.Services
                         PrintDocument pd = new PrintDocument();
                         pd.PrintPage += (sender, args) =>
                         {
-                            Rectangle m1Margin = args.MarginBounds;
+                            Rectangle printArea = args.MarginBounds;
 
                             // Turned a quarter turn before fitting to the page margins.
                             imageToPrint.RotateFlip(RotateFlipType.Rotate90FlipNone);
                             // Fits the image inside the margins while keeping its aspect ratio: a
                             // 400x300 image in 800x1000 margins is wider, so the height becomes
                             // 300/400*800 = 600.
-                            if ((double)imageToPrint.Width / imageToPrint.Height > (double)m1Margin.Width / m1Margin.Height) // image is wider
+                            if ((double)imageToPrint.Width / imageToPrint.Height > (double)printArea.Width / printArea.Height) // image is wider
                             {
-                                m1Margin.Height = (int)((double)imageToPrint.Height / imageToPrint.Width * m1Margin.Width);
+                                printArea.Height = (int)((double)imageToPrint.Height / imageToPrint.Width * printArea.Width);
                             }
                             else
                             {
-                                m1Margin.Width = (int)((double)imageToPrint.Width / imageToPrint.Height * m1Margin.Height);
+                                printArea.Width = (int)((double)imageToPrint.Width / imageToPrint.Height * printArea.Height);
                             }
-                            args.Graphics.DrawImage(imageToPrint, m1Margin);
+                            args.Graphics.DrawImage(imageToPrint, printArea);
                         };
                         pd.Print();
                         // Print has drawn the page by now, so the file is released at once.

@@ -137,10 +137,10 @@ namespace xCapture.Wpf.Strokes
         /// </summary>
         private string GetUIString( string key)
         {
-            string strXChange;
+            string localizedText;
             var locExtension = new LocTextExtension(key);
-            locExtension.ResolveLocalizedValue(out strXChange);
-            return strXChange;
+            locExtension.ResolveLocalizedValue(out localizedText);
+            return localizedText;
 
         }
 

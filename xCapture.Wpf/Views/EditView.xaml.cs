@@ -49,8 +49,8 @@ namespace xCapture.Wpf.Views
         /// </summary>
         void model_DiscardUnsavedChangesNotice(object sender, NotificationEventArgs<Boolean, Boolean> e)
         {
-            UnsavedWindow gn = new UnsavedWindow();
-            bool? result = gn.ShowDialog();
+            UnsavedWindow unsavedWindow = new UnsavedWindow();
+            bool? result = unsavedWindow.ShowDialog();
             if (result == true)
             {
                 e.Completed(true);

@@ -64,10 +64,10 @@ namespace xCapture.Wpf.Views
 
                 IList<MediaItem> selected = new List<MediaItem>();
 
-                foreach (var ml in GalleryListView.SelectedItems)
+                foreach (var item in GalleryListView.SelectedItems)
                 {
                     // The as cast adds null for any selected entry that is not a MediaItem.
-                    selected.Add(ml as MediaItem);
+                    selected.Add(item as MediaItem);
                 }
 
                 g.PreviewItem(selected);
@@ -86,9 +86,9 @@ namespace xCapture.Wpf.Views
 
                 IList<MediaItem> selected = new List<MediaItem>();
 
-                foreach (var ml in GalleryListView.SelectedItems)
+                foreach (var item in GalleryListView.SelectedItems)
                 {
-                    selected.Add(ml as MediaItem);
+                    selected.Add(item as MediaItem);
                 }
                 g.PreviewItem(selected);
             }

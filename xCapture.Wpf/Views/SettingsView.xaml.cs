@@ -25,9 +25,9 @@ namespace xCapture.Wpf.Views
         /// </summary>
         private void AboutModal_Click(object sender, RoutedEventArgs e)
         {
-            AboutWindow gn = new AboutWindow();
+            AboutWindow aboutWindow = new AboutWindow();
         
-            gn.ShowDialog();
+            aboutWindow.ShowDialog();
         }
 
         private void FolderBrowse_Click(object sender, RoutedEventArgs e)
